@@ -25,7 +25,7 @@ namespace DBEncryptTool.Helpers
                 log.Debug("row : " + rows["ServerName"]);
                 serverName = rows["ServerName"].ToString();
                 log.Info(serverName);
-                if (rows["InstanceName"] != DBNull.Value || !string.IsNullOrEmpty(Convert.ToString(rows["InstanceName"]).Trim()))
+                if (rows["InstanceName"] != DBNull.Value && !string.IsNullOrEmpty(Convert.ToString(rows["InstanceName"]).Trim()))
                     serverName = serverName + "\\" + Convert.ToString(rows["InstanceName"]).Trim();
 
                 instances.Add(serverName);

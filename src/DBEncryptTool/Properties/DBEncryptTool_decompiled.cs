@@ -188,7 +188,7 @@ internal class UpdateChecker
 		try
 		{
 			WebClient webClient = new WebClient();
-			string address = $"https://updates.example/es3/es/updatefile/{email}/{serialNumber}/101";
+			string address = $"{DBEncryptTool.Properties.Settings.Default.ServiceUrl}updatefile/{email}/{serialNumber}/101";
 			string value = webClient.DownloadString(address);
 			Response = JsonConvert.DeserializeObject<DBEncryptTool.Models.UpdateResponse>(value);
 			return Response.Status == 1;
@@ -505,5 +505,9 @@ namespace DBEncryptTool.Properties
 		public static Settings Default => defaultInstance;
 
 		private static Settings defaultInstance = (Settings)SettingsBase.Synchronized(new Settings());
+
+		[ApplicationScopedSetting]
+		[DefaultSettingValue("https://updates.example/es3/es/")]
+		public string ServiceUrl => (string)this["ServiceUrl"];
 	}
 }
