@@ -2,11 +2,13 @@
 """SQL Server stand-in for DBEncryptTool: speaks TDS 7.4 on 127.0.0.1, without TLS, and answers only
 the statements that DatabaseManager sends. Each database is a <name>.mdf file in the data folder; the
 DbDefence encryptor stand-in (stubs/dbencrypt) leaves <name>_key there, which opens that database's
-key. Any SQL login is taken. Anything else, or a database or key that does not fit, is an SQL error.
-Usage: sqlserver.py DATA_FOLDER [PORT]   (port 1433 by default)"""
+key. It takes one SQL login, sa, with the password given (StandIn#1 by default). Anything else,
+or a database or key that does not fit, is an SQL error.
+Usage: sqlserver.py DATA_FOLDER [PORT [PASSWORD]]   (port 1433 by default)"""
 import hashlib, os, shutil, socketserver, struct, sys
 
 DATA = os.path.abspath(sys.argv[1])
+PASSWORD = sys.argv[3] if len(sys.argv) > 3 else "StandIn#1"
 COLLATION = bytes.fromhex("0904d00034")
 LIST = "SELECT name FROM sys.databases WHERE database_id > 4"
 DATA_PATH = "SELECT CONVERT(nvarchar(4000), SERVERPROPERTY('InstanceDefaultDataPath'))"
@@ -44,6 +46,14 @@ def prelogin():
         head += struct.pack(">BHH", token, 5 * len(options) + 1 + len(data), len(value))
         data += value
     return head + b"\xff" + data
+
+
+def login_fits(payload):
+    def field(offset):
+        start, count = struct.unpack_from("<HH", payload, offset)
+        return payload[start:start + 2 * count]
+    password = bytes(((b ^ 0xA5) & 0x0F) << 4 | (b ^ 0xA5) >> 4 for b in field(44))
+    return field(40).decode("utf-16-le") == "sa" and password.decode("utf-16-le") == PASSWORD
 
 
 def login():
@@ -128,7 +138,7 @@ class Session(socketserver.BaseRequestHandler):
                 if kind == 0x12:
                     self.send(prelogin())
                 elif kind == 0x10:
-                    self.send(login())
+                    self.send(login() if login_fits(payload) else error("Login failed for user."))
                 elif kind in (1, 3):
                     pos = struct.unpack_from("<I", payload)[0]
                     try:

@@ -20,7 +20,7 @@ public class DatabaseJobsTests : IDisposable
         Startup.BaseDirectory = StandIn.NewFolder() + "/";
         Startup.DBDefenceEncryptCommand = Path.Combine(StandIn.Stubs, "dbencrypt");
         Startup.Config = new ApplicationSettings { MasterKey = Encryptor.ct("Master#Key1") };
-        Startup.Config.DbSettings = new ConnectionSettings { Server = "127.0.0.1," + server.Port, User = "sa", Password = Encryptor.ct("Sa#Pass1") };
+        Startup.Config.DbSettings = new ConnectionSettings { Server = "127.0.0.1," + server.Port, User = "sa", Password = Encryptor.ct("StandIn#1") };
     }
 
     public void Dispose()
@@ -42,11 +42,10 @@ public class DatabaseJobsTests : IDisposable
     }
 
     [Fact]
-    public void ConnectListsTheDatabasesAndAnUnreachableServerNone()
+    public void ConnectListsTheDatabasesAndAWrongPasswordNone()
     {
         Assert.Equal(new[] { "Sales", "Stock" }, new DatabaseManager(Startup.Config.DbSettings).GetDatabases());
-        Startup.Config.DbSettings.Password = Encryptor.ct("");
-        Startup.Config.DbSettings.Server = "127.0.0.1,1";
+        Startup.Config.DbSettings.Password = Encryptor.ct("Wrong#Pass1");
         Assert.Empty(new DatabaseManager(Startup.Config.DbSettings).GetDatabases());
     }
 
