@@ -11,6 +11,7 @@ using Xunit;
 public class DatabaseJobsTests : IDisposable
 {
     private readonly StandIn server = new StandIn("sqlserver.py");
+    private readonly List<string> messages = new List<string>();
 
     public DatabaseJobsTests()
     {
@@ -28,10 +29,11 @@ public class DatabaseJobsTests : IDisposable
         server.Dispose();
     }
 
-    private static EncryptionRunner Encrypt(bool verbose, params string[] catalogs)
+    private EncryptionRunner Encrypt(bool verbose, params string[] catalogs)
     {
         var settings = Startup.Config.DbSettings;
         var runner = new EncryptionRunner(new DatabaseManager(settings), settings.IntegratedSecurity, "");
+        runner.MessageLogged += (sender, e) => messages.Add(e.Message);
         runner.EncryptAll(catalogs.ToList(), verbose);
         return runner;
     }
@@ -52,11 +54,7 @@ public class DatabaseJobsTests : IDisposable
     [Fact]
     public void EncryptAllBacksUpEncryptsAndKeepsTheKeys()
     {
-        var messages = new List<string>();
-        var settings = Startup.Config.DbSettings;
-        var runner = new EncryptionRunner(new DatabaseManager(settings), settings.IntegratedSecurity, "");
-        runner.MessageLogged += (sender, e) => messages.Add(e.Message);
-        runner.EncryptAll(new List<string> { "Sales", "Stock" }, true);
+        var runner = Encrypt(true, "Sales", "Stock");
 
         Assert.True(runner.DidEncrypt);
         Assert.Equal("", runner.Errors);
