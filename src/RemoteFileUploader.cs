@@ -53,7 +53,7 @@ class RemoteFileUploader
             var encrypted = FileCopier.dj(File.ReadAllBytes(filePath), secretKey);
             // Writes beside the input, e.g. C:\data\x.bak gives C:\data\x.bak.aes, replacing any
             // file of that name.
-            File.WriteAllBytes(directory + @"\" + fileName, encrypted);
+            File.WriteAllBytes(Path.Combine(directory, fileName), encrypted);
             return true;
         }
     }

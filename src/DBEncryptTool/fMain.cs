@@ -10,7 +10,7 @@ namespace DBEncryptTool
     public partial class fMain : Form
     {
         private static Logger logger = LogManager.GetCurrentClassLogger();
-        private const string SettingsFile = "settings.json";
+        private static string SettingsFile => Startup.BaseDirectory + "settings.json";
 
         public fMain()
         {

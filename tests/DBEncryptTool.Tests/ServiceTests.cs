@@ -45,5 +45,9 @@ public class ServiceTests : IDisposable
         Assert.NotEqual(File.ReadAllBytes(file), stored);
 
         Assert.False(uploader.ProcessAndUpload(file, ""));
+
+        Directory.SetCurrentDirectory(Path.GetDirectoryName(file));
+        File.WriteAllText("plain.bak", "plain backup");
+        Assert.True(uploader.ProcessAndUpload("plain.bak", "S-1"));
     }
 }

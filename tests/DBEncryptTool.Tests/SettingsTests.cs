@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Reflection;
 using Xunit;
@@ -13,22 +14,29 @@ public class SettingsTests
     public void StartKeepsTheSavedStateAndSetsTheVersion()
     {
         Directory.SetCurrentDirectory(StandIn.NewFolder());
+        string file = AppDomain.CurrentDomain.BaseDirectory + "settings.json";
         var saved = new ApplicationSettings { Serial = "S-1", MasterKey = "cipher", MasterKeySet = true, Activated = true, DbIsReady = true };
         saved.DbSettings.Server = "(local)";
         saved.DbSettings.Password = "password cipher";
-        saved.Save("settings.json");
+        saved.Save(file);
 
         Start(true);
         var config = Startup.Config;
         Assert.True(config.MasterKeySet && config.Activated && config.DbIsReady && config.Verbose);
         Assert.Equal(new[] { "S-1", "cipher", "(local)", "password cipher", "25.11.1" },
             new[] { config.Serial, config.MasterKey, config.DbSettings.Server, config.DbSettings.Password, config.Version });
-        Assert.Contains("\"Version\": \"25.11.1\"", File.ReadAllText("settings.json"));
+        Assert.Contains("\"Version\": \"25.11.1\"", File.ReadAllText(file));
 
-        File.Delete("settings.json");
+        File.Delete(file);
         Start(false);
         Assert.False(Startup.Config.MasterKeySet || Startup.Config.Verbose);
-        Assert.True(File.Exists("settings.json"));
+        Assert.True(File.Exists(file));
+
+        File.WriteAllText(file, "{ \"Serial\": ");
+        Startup.Config = null;
+        Start(true);
+        Assert.True(Startup.Config.Verbose);
+        Assert.Equal("25.11.1", Startup.Config.Version);
     }
 
     [Theory]

@@ -106,7 +106,7 @@ internal static class Startup
 		InstallationCommand = BaseDirectory + "dbdefence.exe";
 		try
 		{
-			string text = "settings.json";
+			string text = BaseDirectory + "settings.json";
 			if (File.Exists(text))
 			{
 				Config = a.AppSettings<ApplicationSettings>.Load(text);
@@ -130,6 +130,14 @@ internal static class Startup
 		catch (Exception ex)
 		{
 			logger.Error(ex);
+			if (Config == null)
+			{
+				Config = new ApplicationSettings
+				{
+					Version = "25.11.1",
+					Verbose = verbose
+				};
+			}
 		}
 	}
 
@@ -145,7 +153,7 @@ internal static class Startup
 				result = true;
 			}
 			string text2 = Environment.ExpandEnvironmentVariables("%ProgramFiles%");
-			if (File.Exists(text2 + "\\DbDefence for SQL Server\\dbdefence.dll"))
+			if (!result && File.Exists(text2 + "\\DbDefence for SQL Server\\dbdefence.dll"))
 			{
 				DBDefenceEncryptCommand = text2 + "\\DbDefence for SQL Server\\API\\x86\\dbencrypt.exe";
 				result = true;
@@ -187,11 +195,13 @@ internal class UpdateChecker
 	{
 		try
 		{
-			WebClient webClient = new WebClient();
-			string address = $"{DBEncryptTool.Properties.Settings.Default.ServiceUrl}updatefile/{email}/{serialNumber}/101";
-			string value = webClient.DownloadString(address);
-			Response = JsonConvert.DeserializeObject<DBEncryptTool.Models.UpdateResponse>(value);
-			return Response.Status == 1;
+			using (WebClient webClient = new WebClient())
+			{
+				string address = $"{DBEncryptTool.Properties.Settings.Default.ServiceUrl}updatefile/{email}/{serialNumber}/101";
+				string value = webClient.DownloadString(address);
+				Response = JsonConvert.DeserializeObject<DBEncryptTool.Models.UpdateResponse>(value);
+				return Response.Status == 1;
+			}
 		}
 		catch
 		{
