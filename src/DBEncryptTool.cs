@@ -1,7 +1,5 @@
 using System;
-using System.CodeDom.Compiler;
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -505,19 +503,5 @@ internal class LicenseInfo
 		{
 			activationCode = value;
 		}
-	}
-}
-namespace DBEncryptTool.Properties
-{
-	[GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "11.0.0.0")]
-	internal sealed class Settings : ApplicationSettingsBase
-	{
-		public static Settings Default => defaultInstance;
-
-		private static Settings defaultInstance = (Settings)SettingsBase.Synchronized(new Settings());
-
-		[ApplicationScopedSetting]
-		[DefaultSettingValue("https://updates.example/es3/es/")]
-		public string ServiceUrl => (string)this["ServiceUrl"];
 	}
 }
