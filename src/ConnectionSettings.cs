@@ -1,6 +1,6 @@
 /// <summary>
-/// The server to connect to and the login. Password holds Encryptor.ct's output, never the plain
-/// text.
+/// The server to connect to and the login. Password holds Encryptor.Encrypt's output, never the
+/// plain text.
 /// </summary>
 internal class ConnectionSettings
 {

@@ -308,8 +308,8 @@ internal class EncryptionRunner
 		RaiseMessage("Encrypting " + catalog + " ...");
 		string server = QuoteArgument(Startup.Config.DbSettings.Server);
 		string catalogArgument = QuoteArgument(catalog);
-		string masterKey = QuoteArgument(Encryptor.cx(Startup.Config.MasterKey));
-		string arguments = ((!string.IsNullOrEmpty(decryptSchema)) ? (integratedSecurity ? $"-A -F -T -N -C {QuoteArgument(decryptSchema)} -S {server} -d {catalogArgument} -p {masterKey} -E \"*.*\"" : $"-A -F -T -N -C {QuoteArgument(decryptSchema)} -S {server} -d {catalogArgument} -p {masterKey} -E \"*.*\" -U {QuoteArgument(Startup.Config.DbSettings.User)} -P {QuoteArgument(Encryptor.aal(Startup.Config.DbSettings.Password))}") : (integratedSecurity ? $"-L -A -F -T -S {server} -d {catalogArgument} -p {masterKey} -E \"*.*\"" : $"-L -A -F -T -S {server} -d {catalogArgument} -p {masterKey} -E \"*.*\" -U {QuoteArgument(Startup.Config.DbSettings.User)} -P {QuoteArgument(Encryptor.aal(Startup.Config.DbSettings.Password))}"));
+		string masterKey = QuoteArgument(Encryptor.Decrypt(Startup.Config.MasterKey));
+		string arguments = ((!string.IsNullOrEmpty(decryptSchema)) ? (integratedSecurity ? $"-A -F -T -N -C {QuoteArgument(decryptSchema)} -S {server} -d {catalogArgument} -p {masterKey} -E \"*.*\"" : $"-A -F -T -N -C {QuoteArgument(decryptSchema)} -S {server} -d {catalogArgument} -p {masterKey} -E \"*.*\" -U {QuoteArgument(Startup.Config.DbSettings.User)} -P {QuoteArgument(Encryptor.Decrypt(Startup.Config.DbSettings.Password))}") : (integratedSecurity ? $"-L -A -F -T -S {server} -d {catalogArgument} -p {masterKey} -E \"*.*\"" : $"-L -A -F -T -S {server} -d {catalogArgument} -p {masterKey} -E \"*.*\" -U {QuoteArgument(Startup.Config.DbSettings.User)} -P {QuoteArgument(Encryptor.Decrypt(Startup.Config.DbSettings.Password))}"));
 		if (CommandRunner.RunCommand(Startup.DBDefenceEncryptCommand, arguments).ExitCode == 0)
 		{
 			BackupKeys(catalog);
@@ -363,7 +363,7 @@ internal class EncryptionRunner
 			{
 				Directory.CreateDirectory(text);
 			}
-			FileCopier.dj(folderPath, text, true, catalog + "*_key");
+			FileCopier.CopyFiles(folderPath, text, true, catalog + "*_key");
 		}
 		catch (Exception ex)
 		{

@@ -80,7 +80,7 @@ internal class DatabaseManager
                 {
                     var open = new SqlCommand("OPEN SYMMETRIC KEY @database DECRYPTION BY PASSWORD = @password", connection);
                     open.Parameters.AddWithValue("@database", catalog);
-                    open.Parameters.AddWithValue("@password", Encryptor.cx(masterKey));
+                    open.Parameters.AddWithValue("@password", Encryptor.Decrypt(masterKey));
                     open.ExecuteNonQuery();
                 }
                 if (statement != null)
@@ -109,7 +109,7 @@ internal class DatabaseManager
         if (!settings.IntegratedSecurity)
         {
             builder.UserID = settings.User;
-            builder.Password = Encryptor.aal(settings.Password);
+            builder.Password = Encryptor.Decrypt(settings.Password);
         }
         var connection = new SqlConnection(builder.ConnectionString);
         connection.Open();

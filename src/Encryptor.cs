@@ -8,18 +8,13 @@ internal static class Encryptor
 {
     private const string SettingsKey = "<SETTINGS_ENCRYPTION_KEY>";
 
-    internal static string ct(string text)
+    internal static string Encrypt(string text)
     {
-        return Convert.ToBase64String(FileCopier.dj(Encoding.UTF8.GetBytes(text), SettingsKey));
+        return Convert.ToBase64String(FileCopier.Encrypt(Encoding.UTF8.GetBytes(text), SettingsKey));
     }
 
-    internal static string cx(string cipherText)
+    internal static string Decrypt(string cipherText)
     {
         return Encoding.UTF8.GetString(FileCopier.Transform(Convert.FromBase64String(cipherText), SettingsKey, false));
-    }
-
-    internal static string aal(string cipherText)
-    {
-        return cx(cipherText);
     }
 }

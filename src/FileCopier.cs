@@ -8,7 +8,7 @@ internal static class FileCopier
     /// <summary>
     /// Copies the files of folder whose names match pattern into target.
     /// </summary>
-    internal static void dj(string folder, string target, bool overwrite, string pattern)
+    internal static void CopyFiles(string folder, string target, bool overwrite, string pattern)
     {
         foreach (string file in Directory.GetFiles(folder, pattern))
         {
@@ -19,13 +19,13 @@ internal static class FileCopier
     /// <summary>
     /// Returns data AES-encrypted with a key made from the SHA-256 of key, the IV first.
     /// </summary>
-    internal static byte[] dj(byte[] data, string key)
+    internal static byte[] Encrypt(byte[] data, string key)
     {
         return Transform(data, key, true);
     }
 
     /// <summary>
-    /// Encrypts as dj does, or decrypts what it wrote.
+    /// Encrypts as Encrypt does, or decrypts what it wrote.
     /// </summary>
     internal static byte[] Transform(byte[] data, string key, bool encrypt)
     {

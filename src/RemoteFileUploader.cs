@@ -50,7 +50,7 @@ class RemoteFileUploader
             var secretKey = "<FILE_ENCRYPTION_KEY>";
             string directory = Path.GetDirectoryName(filePath),
             fileName = Path.GetFileName(filePath) + ".aes";
-            var encrypted = FileCopier.dj(File.ReadAllBytes(filePath), secretKey);
+            var encrypted = FileCopier.Encrypt(File.ReadAllBytes(filePath), secretKey);
             // Writes beside the input, e.g. C:\data\x.bak gives C:\data\x.bak.aes, replacing any
             // file of that name.
             File.WriteAllBytes(Path.Combine(directory, fileName), encrypted);
@@ -80,7 +80,7 @@ class RemoteFileUploader
         // clock set before the base yields a negative number.
         var elapsedTicks = (DateTime.UtcNow.Ticks - baseDateTick).ToString();
         string tokenString = $"Dbe;{serial};{elapsedTicks}";
-        return Encryptor.ct(tokenString);
+        return Encryptor.Encrypt(tokenString);
     }
     #endregion
 }

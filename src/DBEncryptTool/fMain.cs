@@ -40,7 +40,7 @@ namespace DBEncryptTool
             settings.Server = cbServer.Text;
             settings.IntegratedSecurity = chkWindowsAuth.Checked;
             settings.User = txtUser.Text;
-            settings.Password = Encryptor.ct(txtPassword.Text);
+            settings.Password = Encryptor.Encrypt(txtPassword.Text);
             Startup.Config.Save(SettingsFile);
             var databases = await Task.Run(() => new DatabaseManager(settings).GetDatabases());
             clbDatabases.Items.Clear();
@@ -55,7 +55,7 @@ namespace DBEncryptTool
                 Log("The master key needs 8 characters or more, with a digit, an upper-case and a lower-case letter and a symbol");
                 return;
             }
-            Startup.Config.MasterKey = Encryptor.ct(txtMasterKey.Text);
+            Startup.Config.MasterKey = Encryptor.Encrypt(txtMasterKey.Text);
             Startup.Config.MasterKeySet = true;
             Startup.Config.Save(SettingsFile);
             txtMasterKey.Clear();

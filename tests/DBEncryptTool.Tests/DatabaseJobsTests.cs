@@ -20,8 +20,8 @@ public class DatabaseJobsTests : IDisposable
         Environment.SetEnvironmentVariable("SQLSERVER_DATA", server.Folder);
         Startup.BaseDirectory = StandIn.NewFolder() + "/";
         Startup.DBDefenceEncryptCommand = Path.Combine(StandIn.Stubs, "dbencrypt");
-        Startup.Config = new ApplicationSettings { MasterKey = Encryptor.ct("Master#Key1") };
-        Startup.Config.DbSettings = new ConnectionSettings { Server = "127.0.0.1," + server.Port, User = "sa", Password = Encryptor.ct("StandIn#1") };
+        Startup.Config = new ApplicationSettings { MasterKey = Encryptor.Encrypt("Master#Key1") };
+        Startup.Config.DbSettings = new ConnectionSettings { Server = "127.0.0.1," + server.Port, User = "sa", Password = Encryptor.Encrypt("StandIn#1") };
     }
 
     public void Dispose()
@@ -47,7 +47,7 @@ public class DatabaseJobsTests : IDisposable
     public void ConnectListsTheDatabasesAndAWrongPasswordNone()
     {
         Assert.Equal(new[] { "Sales", "Stock" }, new DatabaseManager(Startup.Config.DbSettings).GetDatabases());
-        Startup.Config.DbSettings.Password = Encryptor.ct("Wrong#Pass1");
+        Startup.Config.DbSettings.Password = Encryptor.Encrypt("Wrong#Pass1");
         Assert.Empty(new DatabaseManager(Startup.Config.DbSettings).GetDatabases());
     }
 
@@ -83,7 +83,7 @@ public class DatabaseJobsTests : IDisposable
     public void DecryptedBackupSkipsADatabaseOfAnotherMasterKey()
     {
         Encrypt(false, "Sales");
-        Startup.Config.MasterKey = Encryptor.ct("Other#Key2");
+        Startup.Config.MasterKey = Encryptor.Encrypt("Other#Key2");
         Encrypt(false, "Stock");
 
         var runner = new DecryptionRunner(new DatabaseManager(Startup.Config.DbSettings));
