@@ -2,7 +2,7 @@ using NLog;
 using System;
 using System.Xml.Serialization;
 
-internal class ApplicationSettings : a.AppSettings<ApplicationSettings>
+internal class ApplicationSettings : DBEncryptTool.AppSettings<ApplicationSettings>
 {
     /// <summary>
     /// Starts unactivated, not verbose, with an empty serial and master key and new connection

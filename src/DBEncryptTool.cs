@@ -6,7 +6,7 @@ using System.Text;
 using System.Windows.Forms;
 using Newtonsoft.Json;
 using NLog;
-using a;
+using DBEncryptTool;
 
 internal static class Startup
 {
@@ -107,7 +107,7 @@ internal static class Startup
 			string text = BaseDirectory + "settings.json";
 			if (File.Exists(text))
 			{
-				Config = a.AppSettings<ApplicationSettings>.Load(text);
+				Config = DBEncryptTool.AppSettings<ApplicationSettings>.Load(text);
 				if (Config.DbSettings == null)
 				{
 					Config.DbSettings = new ConnectionSettings();

@@ -3,7 +3,7 @@ using Newtonsoft.Json.Serialization;
 using System.IO;
 using System.Reflection;
 
-namespace a
+namespace DBEncryptTool
 {
     /// <summary>
     /// Saves settings as indented JSON and loads them again, internal properties included, since
