@@ -7,22 +7,22 @@ using System;
 /// </summary>
 class StatusEventArgs : EventArgs
 {
-    private readonly string _messsage;
+    private readonly string _message;
     internal StatusEventArgs(string msg)
     {
-        this._messsage = msg;
+        this._message = msg;
         this.Errors = string.Empty;
     }
 
     internal StatusEventArgs(string msg, string errors)
     {
-        this._messsage = msg;
+        this._message = msg;
         this.Errors = errors;
     }
 
     public string Message
     {
-        get { return _messsage; }
+        get { return _message; }
     }
     private string _errors;
     public string Errors

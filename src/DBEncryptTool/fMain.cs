@@ -20,7 +20,7 @@ namespace DBEncryptTool
         private void fMain_Load(object sender, EventArgs e)
         {
             var settings = Startup.Config.DbSettings;
-            cbServer.Items.AddRange(new SQLEnumerator().GetInstances2().ToArray());
+            cbServer.Items.AddRange(new SQLEnumerator().GetRegisteredInstances().ToArray());
             cbServer.Text = settings.Server;
             chkWindowsAuth.Checked = settings.IntegratedSecurity;
             txtUser.Text = settings.User;

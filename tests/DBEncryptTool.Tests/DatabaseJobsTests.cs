@@ -114,7 +114,7 @@ public class DatabaseJobsTests : IDisposable
             key.SetValue("MSSQLSERVER", "MSSQL15.MSSQLSERVER");
             key.SetValue("INST1", "MSSQL15.INST1");
         }
-        var instances = new SQLEnumerator().GetInstances2();
+        var instances = new SQLEnumerator().GetRegisteredInstances();
         Assert.Equal(new[] { "(local)", Environment.MachineName + @"\INST1" }, instances.OrderBy(name => name));
         Assert.Throws<NotImplementedException>(() => new SQLEnumerator().GetInstances());
     }

@@ -20,13 +20,13 @@ namespace DBEncryptTool.Helpers
             List<String> instances = new List<string>();
             // The enumerator searches the network and lists only instances that respond, so
             // results can vary between calls and take time.
-            foreach (DataRow rows in SqlDataSourceEnumerator.Instance.GetDataSources().Rows)
+            foreach (DataRow row in SqlDataSourceEnumerator.Instance.GetDataSources().Rows)
             {
-                log.Debug("row : " + rows["ServerName"]);
-                serverName = rows["ServerName"].ToString();
+                log.Debug("row : " + row["ServerName"]);
+                serverName = row["ServerName"].ToString();
                 log.Info(serverName);
-                if (rows["InstanceName"] != DBNull.Value && !string.IsNullOrEmpty(Convert.ToString(rows["InstanceName"]).Trim()))
-                    serverName = serverName + "\\" + Convert.ToString(rows["InstanceName"]).Trim();
+                if (row["InstanceName"] != DBNull.Value && !string.IsNullOrEmpty(Convert.ToString(row["InstanceName"]).Trim()))
+                    serverName = serverName + "\\" + Convert.ToString(row["InstanceName"]).Trim();
 
                 instances.Add(serverName);
             }
@@ -36,7 +36,7 @@ namespace DBEncryptTool.Helpers
         /// <summary>
         /// Lists instances found in the registry entries, most quickest
         /// </summary>
-        public List<string> GetInstances2()
+        public List<string> GetRegisteredInstances()
         {
             int index = 0;
             string instanceName;

@@ -77,10 +77,10 @@ namespace DBEncryptTool.Models
         /// Sets both fields. A default SModule instead has a null Token and DateTime.MinValue as
         /// ExpirationDate, so readers must allow for both.
         /// </summary>
-        public SModule(string inDescription, DateTime inToken)
+        public SModule(string token, DateTime expirationDate)
         {
-            this.Token = inDescription;
-            this.ExpirationDate = inToken;
+            this.Token = token;
+            this.ExpirationDate = expirationDate;
         }
     }
 }
