@@ -104,10 +104,10 @@ internal static class Startup
 		InstallationCommand = BaseDirectory + "dbdefence.exe";
 		try
 		{
-			string text = BaseDirectory + "settings.json";
-			if (File.Exists(text))
+			string settingsFile = BaseDirectory + "settings.json";
+			if (File.Exists(settingsFile))
 			{
-				Config = DBEncryptTool.AppSettings<ApplicationSettings>.Load(text);
+				Config = DBEncryptTool.AppSettings<ApplicationSettings>.Load(settingsFile);
 				if (Config.DbSettings == null)
 				{
 					Config.DbSettings = new ConnectionSettings();
@@ -119,7 +119,7 @@ internal static class Startup
 			}
 			Config.Version = "25.11.1";
 			Config.Verbose = verbose;
-			Config.Save(text);
+			Config.Save(settingsFile);
 			if (verbose)
 			{
 				logger.Debug("Entering verbose mode");
@@ -144,16 +144,16 @@ internal static class Startup
 		bool result = false;
 		try
 		{
-			string text = Environment.ExpandEnvironmentVariables("%ProgramW6432%");
-			if (File.Exists(text + "\\DbDefence for SQL Server\\dbdefence.dll"))
+			string programFiles64 = Environment.ExpandEnvironmentVariables("%ProgramW6432%");
+			if (File.Exists(programFiles64 + "\\DbDefence for SQL Server\\dbdefence.dll"))
 			{
-				DBDefenceEncryptCommand = text + "\\DbDefence for SQL Server\\API\\x64\\dbencrypt64.exe";
+				DBDefenceEncryptCommand = programFiles64 + "\\DbDefence for SQL Server\\API\\x64\\dbencrypt64.exe";
 				result = true;
 			}
-			string text2 = Environment.ExpandEnvironmentVariables("%ProgramFiles%");
-			if (!result && File.Exists(text2 + "\\DbDefence for SQL Server\\dbdefence.dll"))
+			string programFiles = Environment.ExpandEnvironmentVariables("%ProgramFiles%");
+			if (!result && File.Exists(programFiles + "\\DbDefence for SQL Server\\dbdefence.dll"))
 			{
-				DBDefenceEncryptCommand = text2 + "\\DbDefence for SQL Server\\API\\x86\\dbencrypt.exe";
+				DBDefenceEncryptCommand = programFiles + "\\DbDefence for SQL Server\\API\\x86\\dbencrypt.exe";
 				result = true;
 			}
 		}
@@ -196,8 +196,8 @@ internal class UpdateChecker
 			using (WebClient webClient = new WebClient())
 			{
 				string address = $"{DBEncryptTool.Properties.Settings.Default.ServiceUrl}updatefile/{email}/{serialNumber}/101";
-				string value = webClient.DownloadString(address);
-				Response = JsonConvert.DeserializeObject<DBEncryptTool.Models.UpdateResponse>(value);
+				string json = webClient.DownloadString(address);
+				Response = JsonConvert.DeserializeObject<DBEncryptTool.Models.UpdateResponse>(json);
 				return Response.Status == 1;
 			}
 		}
@@ -266,10 +266,10 @@ internal class EncryptionRunner
 			}
 		}
 		logger.Info(output.ToString());
-		string text = errors.ToString();
-		if (!string.IsNullOrEmpty(text))
+		string errorText = errors.ToString();
+		if (!string.IsNullOrEmpty(errorText))
 		{
-			logger.Error(text);
+			logger.Error(errorText);
 		}
 		RaiseMessage("Finished!");
 	}
@@ -358,12 +358,12 @@ internal class EncryptionRunner
 		try
 		{
 			string folderPath = database.GetDataDirectory();
-			string text = Startup.BaseDirectory + "Keys";
-			if (!Directory.Exists(text))
+			string keysFolder = Startup.BaseDirectory + "Keys";
+			if (!Directory.Exists(keysFolder))
 			{
-				Directory.CreateDirectory(text);
+				Directory.CreateDirectory(keysFolder);
 			}
-			FileCopier.CopyFiles(folderPath, text, true, catalog + "*_key");
+			FileCopier.CopyFiles(folderPath, keysFolder, true, catalog + "*_key");
 		}
 		catch (Exception ex)
 		{
@@ -415,10 +415,10 @@ internal class DecryptionRunner
 			}
 		}
 		logger.Info(output.ToString());
-		string text = errors.ToString();
-		if (!string.IsNullOrEmpty(text))
+		string errorText = errors.ToString();
+		if (!string.IsNullOrEmpty(errorText))
 		{
-			logger.Error(text);
+			logger.Error(errorText);
 		}
 		return false;
 	}
