@@ -84,6 +84,8 @@ internal static class Startup
 		}
 	}
 
+	internal static string SettingsFile => BaseDirectory + "settings.json";
+
 	[STAThread]
 	private static void Main(string[] args)
 	{
@@ -104,10 +106,9 @@ internal static class Startup
 		InstallationCommand = BaseDirectory + "dbdefence.exe";
 		try
 		{
-			string settingsFile = BaseDirectory + "settings.json";
-			if (File.Exists(settingsFile))
+			if (File.Exists(SettingsFile))
 			{
-				Config = DBEncryptTool.AppSettings<ApplicationSettings>.Load(settingsFile);
+				Config = DBEncryptTool.AppSettings<ApplicationSettings>.Load(SettingsFile);
 				if (Config.DbSettings == null)
 				{
 					Config.DbSettings = new ConnectionSettings();
@@ -119,7 +120,7 @@ internal static class Startup
 			}
 			Config.Version = "25.11.1";
 			Config.Verbose = verbose;
-			Config.Save(settingsFile);
+			Config.Save(SettingsFile);
 			if (verbose)
 			{
 				logger.Debug("Entering verbose mode");

@@ -10,7 +10,6 @@ namespace DBEncryptTool
     public partial class fMain : Form
     {
         private static Logger logger = LogManager.GetCurrentClassLogger();
-        private static string SettingsFile => Startup.BaseDirectory + "settings.json";
 
         public fMain()
         {
@@ -41,7 +40,7 @@ namespace DBEncryptTool
             settings.IntegratedSecurity = chkWindowsAuth.Checked;
             settings.User = txtUser.Text;
             settings.Password = Encryptor.Encrypt(txtPassword.Text);
-            Startup.Config.Save(SettingsFile);
+            Startup.Config.Save(Startup.SettingsFile);
             var databases = await Task.Run(() => new DatabaseManager(settings).GetDatabases());
             clbDatabases.Items.Clear();
             clbDatabases.Items.AddRange(databases.ToArray());
@@ -57,7 +56,7 @@ namespace DBEncryptTool
             }
             Startup.Config.MasterKey = Encryptor.Encrypt(txtMasterKey.Text);
             Startup.Config.MasterKeySet = true;
-            Startup.Config.Save(SettingsFile);
+            Startup.Config.Save(Startup.SettingsFile);
             txtMasterKey.Clear();
             Log("Master key set");
         }
@@ -99,7 +98,7 @@ namespace DBEncryptTool
         private void txtSerial_Validated(object sender, EventArgs e)
         {
             Startup.Config.Serial = txtSerial.Text;
-            Startup.Config.Save(SettingsFile);
+            Startup.Config.Save(Startup.SettingsFile);
         }
 
         private void btnCheckUpdates_Click(object sender, EventArgs e) => Run(async () =>
